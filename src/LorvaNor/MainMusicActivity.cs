@@ -86,6 +86,12 @@ namespace LorvaNor
             LayoutInflater inflater = (LayoutInflater)GetSystemService(Android.Content.Context.LayoutInflaterService);
             LinearLayout layoutNames = FindViewById<LinearLayout>(Resource.Id.layNames2);
             layoutNames.RemoveAllViews();
+            // The chips of an earlier opening of this screen stop drawing and make way for these.
+            foreach (AudioTracksView at in MainActivity.audioTracksView2)
+            {
+                at.IsDrawing = false;
+            }
+            MainActivity.audioTracksView2.Clear();
             foreach (AudioTracksView at in MainActivity.audioTracksView)
             {
                 if (at.selected)
@@ -106,8 +112,6 @@ namespace LorvaNor
                     HorizontalScrollView h = FindViewById<HorizontalScrollView>(Resource.Id.svtracks2);
                     audioTracksView.Initialize(this.ApplicationContext, w, 100, at.mCanvasWidth, (int)System.Math.Ceiling((float)at.canvasHeightDivNT),
                         0, at.idxTrack, this, sample, h);
-                    // audioTracksView2 is only appended to, never cleared here, so each creation
-                    // of this screen adds another copy of every selected track.
                     MainActivity.audioTracksView2.Add(audioTracksView);
                 }
             }

@@ -774,10 +774,9 @@ namespace LorvaNor
                     {
                         var aa = audioDataMix[yy];
 
-                        // Mixing is plain sample addition cast back to short, so loud overlapping
-                        // loops wrap around instead of clipping; a sum of 30000 + 10000 becomes
-                        // -25536.
-                        for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)(aa[i2] + elA[i2]);
+                        // Mixing is sample addition saturated to the 16-bit range, so loud
+                        // overlapping loops clip instead of wrapping; 30000 + 10000 gives 32767.
+                        for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)Math.Clamp(aa[i2] + elA[i2], short.MinValue, short.MaxValue);
                     }
                 }
             }
@@ -905,10 +904,9 @@ namespace LorvaNor
                                     {
                                         var aa = audioDataMixFull[idx23];
 
-                                        // Same unclamped addition as the loop mix: overlapping
-                                        // takes that exceed the 16-bit range wrap around rather
-                                        // than saturate.
-                                        for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)(aa[i2] + elA[i2]);
+                                        // Same saturated addition as the loop mix: overlapping
+                                        // rows that exceed the 16-bit range clip.
+                                        for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)Math.Clamp(aa[i2] + elA[i2], short.MinValue, short.MaxValue);
                                     }
 
                                     idx23++;
@@ -1020,9 +1018,9 @@ namespace LorvaNor
                         {
                             var aa = audioDataMixFull[idx23];
 
-                            // Same unclamped 16-bit addition as the other mixes; each later
+                            // Same saturated 16-bit addition as the other mixes; each later
                             // unmuted take is summed onto the chunks already in the mix.
-                            for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)(aa[i2] + elA[i2]);
+                            for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)Math.Clamp(aa[i2] + elA[i2], short.MinValue, short.MaxValue);
                         }
 
                         idx23++;
