@@ -31,6 +31,8 @@ public abstract class AppTest : IDisposable
         File.WriteAllBytes(Path.Combine(dir, "mic.wav"), Header(data.Length).Concat(data).ToArray());
         AudioRecord.InputFile = Path.Combine(dir, "mic.wav");
         AudioTrack.OutputFile = Path.Combine(dir, "speaker.wav");
+        MaxInterstitialAd.Fill = false;
+        MaxInterstitialAd.Shown = 0;
         Host.Start(typeof(MainActivity));
     }
 
@@ -70,8 +72,6 @@ public abstract class AppTest : IDisposable
         MainActivity.audioTracksViewFull2.Clear();
         AudioTracksView.WillRecord = false;
         AudioTracksView.scroll = TimeTicksView.scroll = TimeTicksView.pos = 0;
-        MaxInterstitialAd.Fill = false;
-        MaxInterstitialAd.Shown = 0;
     }
 
     protected static byte[] Header(int bytes)

@@ -15,9 +15,10 @@ namespace LorvaNor.Core
         public static string SongFile => PathOf("song.lvn");
         public static string ExportFile => PathOf("song.wav");
 
+        // $HOME: the app's files folder on a phone.
         private static string PathOf(string name)
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), name);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), name);
         }
 
         public static void Save(bool song)
