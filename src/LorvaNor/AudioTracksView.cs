@@ -59,12 +59,21 @@ namespace LorvaNor
         //loop on the loop screen, filling the width
         public void Initialize(Context context, int width, int height, int idxTrack, string letter, int bpm, int sample)
         {
+            SetLoop(width, idxTrack, letter, bpm, sample);
+            Start(LOOP, width, height);
+        }
+
+        /// <summary>
+        /// A loop's letter, tempo and scale, without drawing it: a loop read from a file.
+        /// </summary>
+        public void SetLoop(int width, int idxTrack, string letter, int bpm, int sample)
+        {
             this.idxTrack = idxTrack;
             mLetter = letter;
             this.bpm = bpm;
+            mCanvasWidth = width;
             // bpm counts 4 beats a loop, so a loop lasts 240 / bpm seconds.
             canvasWidthInSec = sample * 240f / bpm / width;
-            Start(LOOP, width, height);
         }
 
         //name chip of a loop, drawn as the loop scaled to the chip's width
@@ -241,7 +250,7 @@ namespace LorvaNor
             canvas.Translate(-scroll, 0);
             List<int> loops = RecorderService.selectedTracksGFull[idxTrack];
             int x = 0;
-            for (int k = 0; k < loops.Count; k++)
+            for (int k = 0; k < loopTrack.Count; k++)
             {
                 int w = LoopWidth(loops[k]);
                 canvas.DrawRect(x, 10, x + w - 2, mCanvasHeight - 10, mute || loopTrack[k].mute ? mMutePaint : mWavePaint);
@@ -291,7 +300,7 @@ namespace LorvaNor
                 // The loop under the finger, else the row past its last loop.
                 List<int> loops = RecorderService.selectedTracksGFull[idxTrack];
                 int end = 0;
-                for (int k = 0; k < loops.Count; k++)
+                for (int k = 0; k < loopTrack.Count; k++)
                 {
                     end += LoopWidth(loops[k]);
                     if (x + scroll < end)

@@ -35,6 +35,8 @@ public class ProjectTests : AppTest
         Assert.Equal(Size, RecorderService.audioDataFull[0].idxIni);
         Assert.Equal("A", Assert.Single(MainActivity.audioTracksView).mLetter);
         Assert.Single(MainActivity.audioTracksView2);
+        Until(() => Host.Show("viewName").Contains("text A"));
+        Assert.DoesNotContain("NaN", Host.Show("viewName"));
         Assert.Equal((0, 0), (RecorderService.idx, RecorderService.idxFull));
         Until(() => Host.Show("audfull").Contains("rect 50 10 98 190 Gray"));
     }

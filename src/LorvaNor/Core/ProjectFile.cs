@@ -84,9 +84,7 @@ namespace LorvaNor.Core
                 {
                     AudioTracksView loop = new AudioTracksView(context);
                     RecorderService.audioData.Add(ReadData(r, loop, 0));
-                    loop.idxTrack = i;
-                    loop.mLetter = r.ReadString();
-                    loop.bpm = r.ReadInt32();
+                    loop.SetLoop(MainActivity.mWidth, i, r.ReadString(), r.ReadInt32(), RecorderService.sample);
                     loop.pan = r.ReadSingle();
                     loop.selected = r.ReadBoolean();
                     MainActivity.audioTracksView.Add(loop);
