@@ -93,16 +93,3 @@ namespace Com.Applovin.Mediation.Ads
         }
     }
 }
-
-// Stand-in for Xamarin.Essentials' Android-only start-up call.
-namespace Xamarin.Essentials
-{
-    using Android.OS;
-
-    public static class Platform
-    {
-        public static void Init(Activity activity, Bundle bundle)
-        {
-        }
-    }
-}

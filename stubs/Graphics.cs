@@ -32,7 +32,7 @@ namespace Android.Graphics
 
     public class Rect
     {
-        public int Left, Top, Right, Bottom;
+        public int Top, Bottom;
 
         public float ExactCenterY() => (Top + Bottom) * 0.5f;
     }
@@ -63,11 +63,9 @@ namespace Android.Graphics
         {
         }
 
-        // Glyphs half as wide as the text size and 0.7 of it tall, standing on the baseline.
+        // Glyphs 0.7 of the text size tall, standing on the baseline.
         public void GetTextBounds(string text, int start, int end, Rect bounds)
         {
-            bounds.Left = 0;
-            bounds.Right = (int)((end - start) * TextSize / 2);
             bounds.Top = -(int)(TextSize * 0.7f);
             bounds.Bottom = 0;
         }

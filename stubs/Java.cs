@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Java.Lang: the base of Java-backed objects, and Runnable.
+// Stand-ins for Mono.Android's Java.Lang (the base of Java-backed objects, and Runnable),
+// Android.Runtime and Android.Util.
 namespace Java.Lang
 {
     public class Object
@@ -11,7 +12,6 @@ namespace Java.Lang
     }
 }
 
-// Stand-in for Mono.Android's Android.Runtime.
 namespace Android.Runtime
 {
     public class GeneratedEnumAttribute : System.Attribute
@@ -27,7 +27,6 @@ namespace Android.Runtime
     }
 }
 
-// Stand-in for Mono.Android's Android.Util.
 namespace Android.Util
 {
     public interface IAttributeSet

@@ -1,5 +1,6 @@
-// Stand-in for Mono.Android's Android.Views: views and view groups, layout inflation from the
-// app's layout XML, surfaces with a canvas that records its draw calls, touch events and the display.
+// Stand-ins for Mono.Android's Android.Views and Android.Widget: views, view groups and widgets,
+// layout inflation from the app's layout XML, surfaces whose canvas records its draw calls, touch
+// events and the display.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,11 +71,9 @@ namespace Android.Views
             public LayoutParams(int width, int height)
             {
                 Width = width;
-                Height = height;
             }
 
             public int Width { get; set; }
-            public int Height { get; set; }
         }
 
         public void AddView(View child) => AddView(child, children.Count);
@@ -267,7 +266,6 @@ namespace Android.Views
     }
 }
 
-// Stand-in for Mono.Android's Android.Widget: the widgets the layouts use.
 namespace Android.Widget
 {
     using Android.Views;
