@@ -31,7 +31,8 @@ namespace LorvaNor
         public bool forceDraw, selected, mute;
         public int bpm, idxTrack, totalWidth, mCanvasWidth, deltaPanFull;
         /// <summary>
-        /// pan is in pixels; canvasWidthInSec and canvasWidthInSecFull are samples per pixel.
+        /// pan is in pixels; canvasWidthInSec and canvasWidthInSecFull are samples per pixel;
+        /// canvasHeightDivNT is half the height, where the waveform's axis runs.
         /// </summary>
         public float pan, canvasWidthInSec, canvasWidthInSecFull, canvasHeightDivNT;
         public string mLetter;
