@@ -83,6 +83,12 @@ namespace Com.Applovin.Mediation.Ads
             }
         }
 
+        public void Destroy()
+        {
+            IsReady = false;
+            listener = null;
+        }
+
         // The ad is shown and closed by the user at once.
         public void ShowAd()
         {

@@ -28,11 +28,14 @@ namespace Android.App
 
         internal static void Push(Type type, Bundle savedInstanceState)
         {
-            Top?.OnPause();
+            Activity below = Top;
+            below?.OnPause();
             Activity activity = (Activity)Activator.CreateInstance(type);
             stack.Add(activity);
             activity.OnCreate(savedInstanceState);
             activity.OnResume();
+            // A screen that is covered is stopped: its surfaces go until it shows again.
+            below?.content?.SetAttached(false);
         }
 
         internal static void Finish(Activity activity)
@@ -40,6 +43,7 @@ namespace Android.App
             activity.OnPause();
             activity.OnDestroy();
             stack.Remove(activity);
+            Top?.content?.SetAttached(true);
             Top?.OnResume();
         }
 

@@ -194,7 +194,7 @@ namespace Android.Views
         {
             bool was = attached;
             base.SetAttached(on);
-            surface.created = on;
+            surface.created |= on;
             foreach (ISurfaceHolderCallback callback in surface.callbacks.ToList())
             {
                 if (on && !was)
@@ -206,6 +206,8 @@ namespace Android.Views
                     callback.SurfaceDestroyed(surface);
                 }
             }
+            // A surface stays usable until SurfaceDestroyed has returned.
+            surface.created = on;
         }
 
         private class Surface : ISurfaceHolder

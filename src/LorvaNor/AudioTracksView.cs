@@ -45,6 +45,7 @@ namespace LorvaNor
         private int kind, mCanvasHeight;
         private float scaleX = 1, oldX;
         private DateTime dateTimeDown;
+        private Thread threadDraw;
         private Paint mWavePaint, mMutePaint, mLetterPaint, mSelectedPaint;
 
         public AudioTracksView(Context context) : base(context)
@@ -122,8 +123,13 @@ namespace LorvaNor
             mSelectedPaint.SetStyle(Paint.Style.Stroke);
             mSelectedPaint.StrokeWidth = 4;
 
+            StartDrawing();
+        }
+
+        private void StartDrawing()
+        {
             IsDrawing = true;
-            Thread threadDraw = new Thread(ThreadDraw);
+            threadDraw = new Thread(ThreadDraw);
             threadDraw.Start();
         }
 
@@ -206,13 +212,8 @@ namespace LorvaNor
                     {
                         canvas.DrawRect(0, 0, mCanvasWidth, mCanvasHeight, mSelectedPaint);
                     }
-                    lock (this)
-                    {
-                        if (IsDrawing)
-                        {
-                            Holder.UnlockCanvasAndPost(canvas);
-                        }
-                    }
+                    // Every canvas taken is posted: SurfaceDestroyed waits for this thread.
+                    Holder.UnlockCanvasAndPost(canvas);
                 }
                 catch (Exception e)
                 {
@@ -343,11 +344,18 @@ namespace LorvaNor
         public void SurfaceCreated(ISurfaceHolder holder)
         {
             forceDraw = true;
+            // The draw thread ended with the old surface, so a new surface gets a new one.
+            if (threadDraw != null && !threadDraw.IsAlive)
+            {
+                StartDrawing();
+            }
         }
 
         public void SurfaceDestroyed(ISurfaceHolder holder)
         {
             IsDrawing = false;
+            // The surface goes when this returns, so the draw thread first ends its frame.
+            threadDraw?.Join();
         }
     }
 }

@@ -17,13 +17,14 @@ namespace LorvaNor
     {
         /// <summary>
         /// Static so ShowAd can be called without an instance; each new CreateInterstitialAd
-        /// replaces the shared ad.
+        /// destroys and replaces the shared ad.
         /// </summary>
         static MaxInterstitialAd interstitialAd;
         int retryAttempt;
 
         public void CreateInterstitialAd(Android.App.Activity activity)
         {
+            interstitialAd?.Destroy();
             interstitialAd = new MaxInterstitialAd("YOUR_INTERSTITIAL_AD_UNIT_ID", activity);
             interstitialAd.SetListener(this);
 

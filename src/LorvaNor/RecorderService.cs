@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Content;
 using Android.Media;
@@ -105,9 +106,16 @@ namespace LorvaNor
                 {
                     for (int i = 0; i < audioDataMix.Count; i++)
                     {
-                        // A copy is taken so that a remix on another thread, which clears and
-                        // rebuilds audioDataMix, cannot change the buffer during Write.
-                        short[] aux = audioDataMix[i].ToArray();
+                        short[] aux;
+
+                        // A copy is taken under the mixers' lock (they are synchronized), so that a
+                        // remix on another thread, which clears and rebuilds audioDataMix, can
+                        // neither shrink it before the read nor change the buffer during Write.
+                        lock (typeof(RecorderService))
+                        {
+                            if (i >= audioDataMix.Count) break;
+                            aux = audioDataMix[i].ToArray();
+                        }
 
                         // The flag is checked after the copy, so a stop request ends the loop
                         // within one chunk.
@@ -156,7 +164,14 @@ namespace LorvaNor
 
                     for (int i = pos; i < audioDataMixFull.Count; i++)
                     {
-                        short[] aux = audioDataMixFull[i].ToArray();
+                        short[] aux;
+
+                        // Read under the mixers' lock, as for the loop mix above.
+                        lock (typeof(RecorderService))
+                        {
+                            if (i >= audioDataMixFull.Count) break;
+                            aux = audioDataMixFull[i].ToArray();
+                        }
 
                         // An InterruptPlaybackFull request breaks out of the loop; the outer loop
                         // then restarts playback from the new sPos.
@@ -682,6 +697,7 @@ namespace LorvaNor
         /// the end. Each track has to hold at least one chunk. Empty selection leaves the mix
         /// empty.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void MixTracks(List<int> selectedTracks)
         {
             selectedTracksG = selectedTracks;
@@ -788,6 +804,7 @@ namespace LorvaNor
         /// unmuted full takes from audioTracksViewFull2, with each take starting at chunk 0 of the
         /// mix. Track indexes are assumed to match view positions in the view lists.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void MixTracksFull()
         {
             audioDataMixFull.Clear();

@@ -48,6 +48,7 @@ namespace LorvaNor
         public static int THR_MILI = 400;
         private static bool isDown = false;
         public static int pos = 0;
+        private Thread threadDraw;
 
         public TimeTicksView(Context context) : base(context)
         {
@@ -98,7 +99,7 @@ namespace LorvaNor
             kind = 0;
 
             // The draw loop runs until IsDrawing is cleared by SurfaceDestroyed or by the owner.
-            Thread threadDraw = new Thread(new ThreadStart(ThreadDraw));
+            threadDraw = new Thread(new ThreadStart(ThreadDraw));
             threadDraw.Start();
         }
 
@@ -135,7 +136,7 @@ namespace LorvaNor
             mSecondsPaint.TextSize = 50;
             kind = 1;
 
-            Thread threadDraw = new Thread(new ThreadStart(ThreadDraw));
+            threadDraw = new Thread(new ThreadStart(ThreadDraw));
             threadDraw.Start();
         }
 
@@ -172,15 +173,9 @@ namespace LorvaNor
                                mCanvasWidth,
                                mCanvasHeight,
                                mCanvasBoundsPaint);
-                            // IsDrawing is checked again under the lock so a canvas is never
-                            // posted once drawing has been stopped.
-                            lock (this)
-                            {
-                                if (IsDrawing)
-                                {
-                                    Holder.UnlockCanvasAndPost(canvas);
-                                }
-                            }
+                            // Every canvas taken is posted: SurfaceDestroyed waits for this
+                            // thread, so the surface is still there.
+                            Holder.UnlockCanvasAndPost(canvas);
                         }
                         else
                         {
@@ -225,13 +220,7 @@ namespace LorvaNor
                                   mCanvasWidth,
                                   mCanvasHeight,
                                   mCanvasBoundsPaint);
-                                lock (this)
-                                {
-                                    if (IsDrawing)
-                                    {
-                                        Holder.UnlockCanvasAndPost(canvas);
-                                    }
-                                }
+                                Holder.UnlockCanvasAndPost(canvas);
                             }
                         }
 
@@ -415,11 +404,20 @@ namespace LorvaNor
         public void SurfaceCreated(ISurfaceHolder holder)
         {
             IsDrawing = true;
+            forceDraw = true;
+            // The draw thread ended with the old surface, so a new surface gets a new one.
+            if (threadDraw != null && !threadDraw.IsAlive)
+            {
+                threadDraw = new Thread(new ThreadStart(ThreadDraw));
+                threadDraw.Start();
+            }
         }
 
         public void SurfaceDestroyed(ISurfaceHolder holder)
         {
             IsDrawing = false;
+            // The surface goes when this returns, so the draw thread first ends its frame.
+            threadDraw?.Join();
         }
     }
 }

@@ -108,6 +108,9 @@ public class LoopScreenTests : AppTest
 
         Host.Back();
         Assert.Same(loopScreen, Host.Top);
+        // The ruler's surface comes back with the screen, and the ruler draws on it again.
+        string frame = Host.Show("timeticks");
+        Until(() => Host.Show("timeticks") != frame);
         Assert.Equal((0, (int)MainActivity.PanSource.Loop, 0, 0),
             (MainActivity.currentActivity, MainActivity.panSource, MainActivity.saveSource, MainActivity.openSource));
         Assert.Same(loopScreen.FindViewById<Android.Widget.ImageButton>(Resource.Id.btnrecord), MainActivity.btnRecord);
