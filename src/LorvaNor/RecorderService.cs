@@ -14,7 +14,7 @@ namespace LorvaNor
     public class RecorderService : Service
     {
         public static AudioTracksView audioTracksView, audioTracksViewFull;
-        public static int sample, size, sPos, b2r, idx, idxFull, idxFullAux;
+        public static int sample, size, sPos, loopLength, idx, idxFull, idxFullAux;
         public static bool IsRunning { get; set; }
         public static bool IsRecording { get; set; }
         public static bool IsRecordingFull { get; set; }
@@ -436,10 +436,10 @@ namespace LorvaNor
             idxFull = -1;
             idxFullAux = -1;
 
-            // b2r is the loop length in samples, so DURATION must be a whole number of
+            // loopLength is in samples, so DURATION must be a whole number of
             // milliseconds times 1000 for this integer division. For example, DURATION 4000 at
             // 44100 Hz gives 176400.
-            b2r = (sample * (TimeTicksView.DURATION / 1000));
+            loopLength = (sample * (TimeTicksView.DURATION / 1000));
 
             int total = 0, idxTS = 200, auxPos = -1;
 
@@ -521,7 +521,7 @@ namespace LorvaNor
 
                     // The chunk that would reach the loop length ends the recording. It is stored
                     // as silence, so every loop holds the same whole number of chunks.
-                    if (total + size >= b2r)
+                    if (total + size >= loopLength)
                     {
                         buffer = new short[size];
                         for (int i = 0; i < buffer.Length; i++) buffer[i] = 0;
@@ -811,7 +811,7 @@ namespace LorvaNor
 
             if (selectedTracksGFull.Count == 0 && audioDataFull.Count == 0) return;
 
-            int idx0 = -1, idxIni, idx23, idxFim, mod1, mod1b;
+            int idx0 = -1, idxIni, idxMix, idxFim, mod1, mod1b;
 
             if (selectedTracksGFull.Count > 0)
             {
@@ -879,7 +879,7 @@ namespace LorvaNor
                             selectedTracks = selectedTracksGFull[x];
 
                             idxAux = 0;
-                            idx23 = 0;
+                            idxMix = 0;
 
                             foreach (var selectedTrack in selectedTracks)
                             {
@@ -913,20 +913,20 @@ namespace LorvaNor
                                     }
                                     else elA = audioData[selectedTrack].audioData[i];
 
-                                    if (idx23 >= audioDataMixFull.Count)
+                                    if (idxMix >= audioDataMixFull.Count)
                                     {
                                         audioDataMixFull.Add(elA.ToArray());
                                     }
                                     else
                                     {
-                                        var aa = audioDataMixFull[idx23];
+                                        var aa = audioDataMixFull[idxMix];
 
                                         // Same saturated addition as the loop mix: overlapping
                                         // rows that exceed the 16-bit range clip.
                                         for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)Math.Clamp(aa[i2] + elA[i2], short.MinValue, short.MaxValue);
                                     }
 
-                                    idx23++;
+                                    idxMix++;
                                 }
 
                                 idxAux++;
@@ -1001,7 +1001,7 @@ namespace LorvaNor
                     mod1 = audioDataFull[x].idxIni % audioDataFull[x].audioData[0].Length;
                     mod1b = (audioDataFull[x].idxFim) % audioDataFull[x].audioData[0].Length;
 
-                    idx23 = 0;
+                    idxMix = 0;
 
                     for (int i = idxIni; i < idxFim; i++)
                     {
@@ -1027,20 +1027,20 @@ namespace LorvaNor
                         }
                         else elA = audioDataFull[x].audioData[i];
 
-                        if (idx23 >= audioDataMixFull.Count)
+                        if (idxMix >= audioDataMixFull.Count)
                         {
                             audioDataMixFull.Add(elA.ToArray());
                         }
                         else
                         {
-                            var aa = audioDataMixFull[idx23];
+                            var aa = audioDataMixFull[idxMix];
 
                             // Same saturated 16-bit addition as the other mixes; each later
                             // unmuted take is summed onto the chunks already in the mix.
                             for (int i2 = 0; i2 < elA.Length; i2++) aa[i2] = (short)Math.Clamp(aa[i2] + elA[i2], short.MinValue, short.MaxValue);
                         }
 
-                        idx23++;
+                        idxMix++;
                     }
                 }
             }
