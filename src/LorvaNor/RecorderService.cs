@@ -516,7 +516,7 @@ namespace LorvaNor
 
                         total = 0;
 
-                        TimeTicksView.baseI = 0;
+                        TimeTicksView.lineX = 0;
                     }
 
                     // The chunk that would reach the loop length ends the recording. It is stored
@@ -554,9 +554,9 @@ namespace LorvaNor
                         audioTracksView.DrawBuffer(buffer, 0, false);
                     }
 
-                    // Moves the tick view's base by the samples just read, in units of
+                    // Moves the ruler's line by the samples just read, in units of
                     // canvasWidthInSec.
-                    TimeTicksView.baseI += buffer.Length / audioTracksView.canvasWidthInSec;
+                    TimeTicksView.lineX += buffer.Length / audioTracksView.canvasWidthInSec;
                 }
                 else if (IsRecordingFull)
                 {

@@ -36,7 +36,7 @@ namespace LorvaNor
         /// <summary>
         /// Shared across instances, so every ruler shows the same playhead.
         /// </summary>
-        public static float baseI = 0;//horizontal position of green line from 0 to mCanvasWidth
+        public static float lineX = 0;//horizontal position of green line from 0 to mCanvasWidth
         public static bool forceDraw = false;
         public static int scroll = 0;
         private static float oldX = -1;
@@ -264,8 +264,8 @@ namespace LorvaNor
                 }
                 i += mCanvasWidthDiv24;
             }
-            canvas.DrawLine(baseI, 2,
-                           baseI,
+            canvas.DrawLine(lineX, 2,
+                           lineX,
                            mCanvasHeight - 2,
                            mLinePaint3);
 
@@ -275,10 +275,10 @@ namespace LorvaNor
             {
                 // The line crosses the full width once per DURATION; with width 1000 and 40 ms
                 // elapsed it advances 1000 × 40 / 4000 = 10 pixels.
-                baseI += (mCanvasWidth * elapsedTime) / (float)DURATION;
-                if (baseI > mCanvasWidth)
+                lineX += (mCanvasWidth * elapsedTime) / (float)DURATION;
+                if (lineX > mCanvasWidth)
                 {
-                    baseI -= mCanvasWidth;
+                    lineX -= mCanvasWidth;
                     remainingTime = DURATION;
                 }
                 lock (this)
@@ -295,9 +295,9 @@ namespace LorvaNor
                 lock (this)
                 {
                     // While recording or about to record, the line stays still and the remaining
-                    // time comes from its position: at baseI 250 on width 1000, (750 × 4000) /
+                    // time comes from its position: at lineX 250 on width 1000, (750 × 4000) /
                     // 1000 = 3000 ms.
-                    remainingTime = (int)Math.Floor((double)((mCanvasWidth - baseI) * DURATION / mCanvasWidth));
+                    remainingTime = (int)Math.Floor((double)((mCanvasWidth - lineX) * DURATION / mCanvasWidth));
                     if (remainingTime < 0)
                     {
                         remainingTime = DURATION;
