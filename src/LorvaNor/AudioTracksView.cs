@@ -31,10 +31,10 @@ namespace LorvaNor
         public bool forceDraw, selected, mute;
         public int bpm, idxTrack, totalWidth, mCanvasWidth, deltaPanFull;
         /// <summary>
-        /// pan is in pixels; canvasWidthInSec and canvasWidthInSecFull are samples per pixel;
-        /// canvasHeightDivNT is half the height, where the waveform's axis runs.
+        /// pan is in pixels; samplesPerPixelFull is the song screen's scale; canvasHeightDivNT is
+        /// half the height, where the waveform's axis runs.
         /// </summary>
-        public float pan, canvasWidthInSec, canvasWidthInSecFull, canvasHeightDivNT;
+        public float pan, samplesPerPixel, samplesPerPixelFull, canvasHeightDivNT;
         public string mLetter;
         /// <summary>
         /// One peak a chunk, from 0 to 1.
@@ -75,7 +75,7 @@ namespace LorvaNor
             this.bpm = bpm;
             mCanvasWidth = width;
             // bpm counts 4 beats a loop, so a loop lasts 240 / bpm seconds.
-            canvasWidthInSec = sample * 240f / bpm / width;
+            samplesPerPixel = sample * 240f / bpm / width;
         }
 
         //name chip of a loop, drawn as the loop scaled to the chip's width
@@ -104,8 +104,8 @@ namespace LorvaNor
             numTracksLayout++;
             tvwTrackNumber.Text = numTracksLayout.ToString();
             // 200 pixels are 4 seconds, as on the song ruler.
-            canvasWidthInSecFull = sample / 50f;
-            deltaPanFull = (int)Math.Round(RecorderService.size / canvasWidthInSecFull);
+            samplesPerPixelFull = sample / 50f;
+            deltaPanFull = (int)Math.Round(RecorderService.size / samplesPerPixelFull);
             Start(TAKE, canvasWidth, height);
         }
 
@@ -175,7 +175,7 @@ namespace LorvaNor
         public void Pan(bool left, bool drag, int amount)
         {
             int view = kind == TAKE ? 4 : 0;
-            int deltaPan = kind == TAKE ? deltaPanFull : (int)(RecorderService.size / canvasWidthInSec);
+            int deltaPan = kind == TAKE ? deltaPanFull : (int)(RecorderService.size / samplesPerPixel);
             float applied = left ? RecorderService.PanLeft(idxTrack, drag, amount, deltaPan, view)
                 : RecorderService.PanRight(idxTrack, drag, amount, deltaPan, view);
             pan += (left ? -applied : applied) * (drag ? amount : deltaPan);
@@ -228,12 +228,12 @@ namespace LorvaNor
             if (kind == TAKE)
             {
                 canvas.Translate(pan - scroll, 0);
-                step = RecorderService.size / canvasWidthInSecFull;
+                step = RecorderService.size / samplesPerPixelFull;
             }
             else
             {
                 canvas.Translate(pan * scaleX, 0);
-                step = RecorderService.size / canvasWidthInSec * scaleX;
+                step = RecorderService.size / samplesPerPixel * scaleX;
             }
             Paint paint = mute ? mMutePaint : mWavePaint;
             for (int i = 0; i < Buffer2DrawF.Count; i++)

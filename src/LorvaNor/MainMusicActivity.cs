@@ -107,7 +107,7 @@ namespace LorvaNor
                     audioTracksView.Buffer2DrawF = at.Buffer2DrawF;
                     audioTracksView.mLetter = at.mLetter;
                     audioTracksView.pan = at.pan;
-                    audioTracksView.canvasWidthInSec = at.canvasWidthInSec;
+                    audioTracksView.samplesPerPixel = at.samplesPerPixel;
                     audioTracksView.forceDraw = true;
                     HorizontalScrollView h = FindViewById<HorizontalScrollView>(Resource.Id.svtracks2);
                     audioTracksView.Initialize(this.ApplicationContext, w, 100, at.mCanvasWidth, (int)System.Math.Ceiling((float)at.canvasHeightDivNT),
@@ -151,7 +151,7 @@ namespace LorvaNor
                     audioTracksView.selected = at.selected;
                     audioTracksView.mute = at.mute;
                     audioTracksView.totalWidth = at.totalWidth;
-                    audioTracksView.canvasWidthInSec = at.canvasWidthInSec;
+                    audioTracksView.samplesPerPixel = at.samplesPerPixel;
                     audioTracksView.forceDraw = true;
                     audioTracksView.Initialize(ApplicationContext, 200, 200, MainActivity.mWidth, 200, true, svTracksFull, sample);
                     // Stops the old view's drawing before the new view takes its slot, so two
@@ -176,7 +176,7 @@ namespace LorvaNor
                 audioTracksView.mute = at.mute;
                 audioTracksView.totalWidth = at.totalWidth;
                 audioTracksView.Buffer2DrawF = at.Buffer2DrawF;
-                audioTracksView.canvasWidthInSecFull = at.canvasWidthInSecFull;
+                audioTracksView.samplesPerPixelFull = at.samplesPerPixelFull;
                 audioTracksView.deltaPanFull = at.deltaPanFull;
                 audioTracksView.forceDraw = true;
                 audioTracksView.Initialize(ApplicationContext, MainActivity.mWidth, 200, MainActivity.timeTicksViewFull, tvwTrackNumber,

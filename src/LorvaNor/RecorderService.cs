@@ -554,9 +554,8 @@ namespace LorvaNor
                         audioTracksView.DrawBuffer(buffer, 0, false);
                     }
 
-                    // Moves the ruler's line by the samples just read, in units of
-                    // canvasWidthInSec.
-                    TimeTicksView.lineX += buffer.Length / audioTracksView.canvasWidthInSec;
+                    // Moves the ruler's line by the pixels that the samples just read take up.
+                    TimeTicksView.lineX += buffer.Length / audioTracksView.samplesPerPixel;
                 }
                 else if (IsRecordingFull)
                 {
