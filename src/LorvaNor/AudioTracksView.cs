@@ -31,10 +31,10 @@ namespace LorvaNor
         public bool forceDraw, selected, mute;
         public int bpm, idxTrack, totalWidth, mCanvasWidth, deltaPanFull;
         /// <summary>
-        /// pan is in pixels; samplesPerPixelFull is the song screen's scale; canvasHeightDivNT is
-        /// half the height, where the waveform's axis runs.
+        /// pan is in pixels; samplesPerPixelFull is the song screen's scale; the waveform's axis
+        /// runs at canvasHeightDiv2.
         /// </summary>
-        public float pan, samplesPerPixel, samplesPerPixelFull, canvasHeightDivNT;
+        public float pan, samplesPerPixel, samplesPerPixelFull, canvasHeightDiv2;
         public string mLetter;
         /// <summary>
         /// One peak a chunk, from 0 to 1.
@@ -79,7 +79,7 @@ namespace LorvaNor
         }
 
         //name chip of a loop, drawn as the loop scaled to the chip's width
-        public void Initialize(Context context, int width, int height, int loopCanvasWidth, int loopCanvasHeightDivNT,
+        public void Initialize(Context context, int width, int height, int loopCanvasWidth, int loopCanvasHeightDiv2,
             int view, int idxTrack, Activity activity, int sample, HorizontalScrollView scrollView)
         {
             this.idxTrack = idxTrack;
@@ -114,7 +114,7 @@ namespace LorvaNor
             this.kind = kind;
             mCanvasWidth = width;
             mCanvasHeight = height;
-            canvasHeightDivNT = height / 2f;
+            canvasHeightDiv2 = height / 2f;
             mWavePaint = NewPaint(Color.Green);
             mMutePaint = NewPaint(Color.Gray);
             mLetterPaint = NewPaint(Color.White);
@@ -238,8 +238,8 @@ namespace LorvaNor
             Paint paint = mute ? mMutePaint : mWavePaint;
             for (int i = 0; i < Buffer2DrawF.Count; i++)
             {
-                float peak = Buffer2DrawF[i] * canvasHeightDivNT;
-                canvas.DrawLine(i * step, canvasHeightDivNT - peak, i * step, canvasHeightDivNT + peak, paint);
+                float peak = Buffer2DrawF[i] * canvasHeightDiv2;
+                canvas.DrawLine(i * step, canvasHeightDiv2 - peak, i * step, canvasHeightDiv2 + peak, paint);
             }
             if (mLetter != null)
             {

@@ -110,7 +110,7 @@ namespace LorvaNor
                     audioTracksView.samplesPerPixel = at.samplesPerPixel;
                     audioTracksView.forceDraw = true;
                     HorizontalScrollView h = FindViewById<HorizontalScrollView>(Resource.Id.svtracks2);
-                    audioTracksView.Initialize(this.ApplicationContext, w, 100, at.mCanvasWidth, (int)System.Math.Ceiling((float)at.canvasHeightDivNT),
+                    audioTracksView.Initialize(this.ApplicationContext, w, 100, at.mCanvasWidth, (int)System.Math.Ceiling(at.canvasHeightDiv2),
                         0, at.idxTrack, this, sample, h);
                     MainActivity.audioTracksView2.Add(audioTracksView);
                 }
