@@ -161,7 +161,7 @@ namespace LorvaNor
                 peak = Math.Max(peak, Math.Abs((int)s));
             }
             Buffer2DrawF.Add(peak / 32768f);
-            if (view == 0)
+            if (view == LOOP)
             {
                 WillRecord = false;
             }
@@ -174,7 +174,7 @@ namespace LorvaNor
         /// </summary>
         public void Pan(bool left, bool drag, int amount)
         {
-            int view = kind == TAKE ? 4 : 0;
+            int view = kind == TAKE ? TAKE : LOOP;
             int deltaPan = kind == TAKE ? deltaPanFull : (int)(RecorderService.size / samplesPerPixel);
             float applied = left ? RecorderService.PanLeft(idxTrack, drag, amount, deltaPan, view)
                 : RecorderService.PanRight(idxTrack, drag, amount, deltaPan, view);

@@ -297,7 +297,7 @@ namespace LorvaNor
                     // While recording or about to record, the line stays still and the remaining
                     // time comes from its position: at lineX 250 on width 1000, (750 × 4000) /
                     // 1000 = 3000 ms.
-                    remainingTime = (int)Math.Floor((double)((mCanvasWidth - lineX) * DURATION / mCanvasWidth));
+                    remainingTime = (int)Math.Floor((mCanvasWidth - lineX) * DURATION / mCanvasWidth);
                     if (remainingTime < 0)
                     {
                         remainingTime = DURATION;
